@@ -26,10 +26,7 @@ internal static class Program
             }
             return 0;
         }
-        catch (Exception ex) when (ex is ArgumentException or InvalidOperationException or IOException or
-            UnauthorizedAccessException or System.Text.Json.JsonException or
-            System.Runtime.InteropServices.COMException or System.ComponentModel.Win32Exception or
-            NotSupportedException)
+        catch (Exception ex) when (IsReported(ex))
         {
             // Only the listed exception types are reported here; anything else is left unhandled.
             if (silent)
@@ -53,12 +50,24 @@ internal static class Program
             }
             else
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message, "Media Audio Controller",
-                    System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                ShowError(ex);
             }
             return 1;
         }
     }
+
+    /// <summary>
+    /// The failures that are reported to the user; the window reports the same ones.
+    /// </summary>
+    internal static bool IsReported(Exception ex) =>
+        ex is ArgumentException or InvalidOperationException or IOException or
+            UnauthorizedAccessException or System.Text.Json.JsonException or
+            System.Runtime.InteropServices.COMException or System.ComponentModel.Win32Exception or
+            NotSupportedException;
+
+    internal static void ShowError(Exception ex) =>
+        System.Windows.Forms.MessageBox.Show(ex.Message, "Media Audio Controller",
+            System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 
     /// <summary>
     /// Allows at most one action and one -silent, in any order, matched case-insensitively; without
